@@ -84,7 +84,7 @@ namespace SpideTools
 			QRCodeGenerator qRCodeGenerator = new QRCodeGenerator();
 			QRCodeData qrCodeData = qRCodeGenerator.CreateQrCode(code_url, QRCodeGenerator.ECCLevel.H, false, false, QRCodeGenerator.EciMode.Default, -1);
 			QRCode qRCode = new QRCode(qrCodeData);
-			Bitmap graphic = qRCode.GetGraphic(256);
+			Bitmap graphic = qRCode.GetGraphic(10);
 			pictureBox1.Image = graphic;
 			Timer timer = new Timer();
 			timer.Interval = 1000;
