@@ -162,12 +162,12 @@ namespace SpideTools
 
                 if (vipOver && !HasReadRecord)
                 {
-                    Tuji.WeChatForm.canBeDownload = false;
+                    WeChatForm.canBeDownload = false;
                     Tuji.Form_Value.Price = 0.5;
                     Tuji.Form_Value formValue = new Tuji.Form_Value();
                     formValue.ShowDialog();
 
-                    if (Tuji.WeChatForm.canBeDownload == true)
+                    if (WeChatForm.canBeDownload == true)
                     {
                         canRead = true;
                         if (Tuji.Form_Value.IsHappen)
