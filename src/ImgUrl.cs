@@ -29,6 +29,8 @@ namespace SpideTools
             webSearchBookName = txtBookName.Text;
             WebSearch.SearchResult = null;
             new WebSearch().ShowDialog();
+            // 阅读 ends the dialog by Hide(), after which Mono leaves this window disabled
+            this.Enabled = true;
             if (WebSearch.SearchResult != null)
             {
                 uiLabel1.Text = WebSearch.TjFullName;

@@ -52,6 +52,7 @@ namespace SpideTools.Tests
         public static ImgUrl Search(string keyword, Action<Form> handle)
         {
             ImgUrl main = new ImgUrl();
+            main.Show();
             Field<TextBox>(main, "txtBookName").Text = keyword;
             using (new Dialogs(handle))
             {

@@ -60,6 +60,7 @@ namespace SpideTools.Tests
             Assert.Equal("TST-READ", WebSearch.SearchResult);
             Assert.Equal("TST-READ阅读测试", WebSearch.TjFullName);
             Assert.Equal("TST-READ阅读测试", Ui.Field<Label>(main, "uiLabel1").Text);
+            Assert.True(main.Enabled);
         }
 
         [Fact]
