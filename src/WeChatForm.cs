@@ -78,7 +78,7 @@ namespace SpideTools
 		{
 			string cpuid = GetBiosInfo();
 			string out_trade_no = DateTime.Now.ToString("yyyyMMddHHmmss") + Code();
-			TenPayV3UnifiedorderRequestData data = new TenPayV3UnifiedorderRequestData(WeChetConfig.AppId, WeChetConfig.MchId, WeChetConfig.Body, out_trade_no, (int)price, WeChetConfig.SpbillCreateIp, WeChetConfig.NotifyUrl, TenPayV3Type.NATIVE, WeChetConfig.OpenId, WeChetConfig.PayKey, TenPayV3Util.GetNoncestr(), null, null, null, null, null, "JSAPI", null, null, false, null, null);
+			TenPayV3UnifiedorderRequestData data = new TenPayV3UnifiedorderRequestData(WeChatConfig.AppId, WeChatConfig.MchId, WeChatConfig.Body, out_trade_no, (int)price, WeChatConfig.SpbillCreateIp, WeChatConfig.NotifyUrl, TenPayV3Type.NATIVE, WeChatConfig.OpenId, WeChatConfig.PayKey, TenPayV3Util.GetNoncestr(), null, null, null, null, null, "JSAPI", null, null, false, null, null);
 			UnifiedorderResult unifiedorderResult = TenPayV3.Unifiedorder(data, 10000);
 			string code_url = unifiedorderResult.code_url;
 			QRCodeGenerator qRCodeGenerator = new QRCodeGenerator();
@@ -90,7 +90,7 @@ namespace SpideTools
 			timer.Interval = 1000;
 			timer.Tick += delegate(object sender2, EventArgs e2)
 			{
-				TenPayV3OrderQueryRequestData data2 = new TenPayV3OrderQueryRequestData(WeChetConfig.AppId, WeChetConfig.MchId, null, TenPayV3Util.GetNoncestr(), out_trade_no, WeChetConfig.PayKey, "JSAPI");
+				TenPayV3OrderQueryRequestData data2 = new TenPayV3OrderQueryRequestData(WeChatConfig.AppId, WeChatConfig.MchId, null, TenPayV3Util.GetNoncestr(), out_trade_no, WeChatConfig.PayKey, "JSAPI");
 				OrderQueryResult orderQueryResult = TenPayV3.OrderQuery(data2);
 				if (orderQueryResult.trade_state == "SUCCESS")
 				{
@@ -163,7 +163,7 @@ namespace SpideTools
 
 		public void CacelRequest(OrderQueryResult queryResult)
 		{
-			TenPayV3CloseOrderRequestData data = new TenPayV3CloseOrderRequestData(queryResult.appid, queryResult.mch_id, queryResult.out_trade_no, WeChetConfig.PayKey, queryResult.nonce_str, "JSAPI");
+			TenPayV3CloseOrderRequestData data = new TenPayV3CloseOrderRequestData(queryResult.appid, queryResult.mch_id, queryResult.out_trade_no, WeChatConfig.PayKey, queryResult.nonce_str, "JSAPI");
 			CloseOrderResult closeOrderResult = TenPayV3.CloseOrder(data);
 			if (closeOrderResult.result_code == "SUCCESS")
 			{

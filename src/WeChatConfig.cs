@@ -3,7 +3,7 @@ using System.Net.Sockets;
 
 namespace SpideTools
 {
-	public class WeChetConfig
+	public class WeChatConfig
 	{
 		private static readonly string appId;
 
@@ -39,7 +39,7 @@ namespace SpideTools
 
 		public static string PayKey => payKey;
 
-		static WeChetConfig()
+		static WeChatConfig()
 		{
 			OpenId = "";
 			appId = "YOUR_APP_ID";
