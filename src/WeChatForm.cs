@@ -76,7 +76,7 @@ namespace SpideTools
 
 		public void WeChatCode()
 		{
-			string cpuid = GetBiosInfo();
+			string cpuid = GetCpuInfo();
 			string out_trade_no = DateTime.Now.ToString("yyyyMMddHHmmss") + Code();
 			TenPayV3UnifiedorderRequestData data = new TenPayV3UnifiedorderRequestData(WeChatConfig.AppId, WeChatConfig.MchId, WeChatConfig.Body, out_trade_no, (int)price, WeChatConfig.SpbillCreateIp, WeChatConfig.NotifyUrl, TenPayV3Type.NATIVE, WeChatConfig.OpenId, WeChatConfig.PayKey, TenPayV3Util.GetNoncestr(), null, null, null, null, null, "JSAPI", null, null, false, null, null);
 			UnifiedorderResult unifiedorderResult = TenPayV3.Unifiedorder(data, 10000);
@@ -155,13 +155,13 @@ namespace SpideTools
 				}
 				else if (orderQueryResult.trade_state == "PAYERROR")
 				{
-					CacelRequest(orderQueryResult);
+					CancelRequest(orderQueryResult);
 				}
 			};
 			timer.Start();
 		}
 
-		public void CacelRequest(OrderQueryResult queryResult)
+		public void CancelRequest(OrderQueryResult queryResult)
 		{
 			TenPayV3CloseOrderRequestData data = new TenPayV3CloseOrderRequestData(queryResult.appid, queryResult.mch_id, queryResult.out_trade_no, WeChatConfig.PayKey, queryResult.nonce_str, "JSAPI");
 			CloseOrderResult closeOrderResult = TenPayV3.CloseOrder(data);
@@ -210,7 +210,7 @@ namespace SpideTools
 			return text;
 		}
 
-		private string GetBiosInfo()
+		private string GetCpuInfo()
 		{
 			string text = "";
 			ManagementObjectCollection instances = new ManagementClass("Win32_Processor").GetInstances();

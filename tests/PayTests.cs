@@ -67,7 +67,7 @@ namespace SpideTools.Tests
             string cpuid;
             using (WeChatForm form = new WeChatForm())
             {
-                cpuid = (string)Ui.Call(form, "GetBiosInfo");
+                cpuid = (string)Ui.Call(form, "GetCpuInfo");
             }
             Db.Scalar("delete from vip_user where cpuid = @p0", cpuid);
             for (int purchase = 0; purchase < 2; purchase++)
