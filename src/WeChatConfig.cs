@@ -47,14 +47,11 @@ namespace SpideTools
 			payKey = "YOUR_PAY_KEY";
 			body = "图片下载服务";
 			notifyurl = "https://pay.example/notify";
-			string hostName = Dns.GetHostName();
-			IPAddress[] hostAddresses = Dns.GetHostAddresses(hostName);
-			IPAddress[] array = hostAddresses;
-			foreach (IPAddress iPAddress in array)
+			foreach (IPAddress address in Dns.GetHostAddresses(Dns.GetHostName()))
 			{
-				if (iPAddress.AddressFamily == AddressFamily.InterNetwork)
+				if (address.AddressFamily == AddressFamily.InterNetwork)
 				{
-					ipAddress = iPAddress.ToString();
+					ipAddress = address.ToString();
 					break;
 				}
 			}

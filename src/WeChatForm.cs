@@ -47,25 +47,25 @@ namespace SpideTools
 		{
 			XmlDocument xmlDocument = new XmlDocument();
 			xmlDocument.Load("WX-Price.xml");
-			double num = double.Parse(xmlDocument.DocumentElement["Vip"].InnerText);
-			double num2 = double.Parse(xmlDocument.DocumentElement["Download"].InnerText);
-			double num3 = double.Parse(xmlDocument.DocumentElement["Temporary"].InnerText);
+			double vipPrice = double.Parse(xmlDocument.DocumentElement["Vip"].InnerText);
+			double downloadPrice = double.Parse(xmlDocument.DocumentElement["Download"].InnerText);
+			double temporaryPrice = double.Parse(xmlDocument.DocumentElement["Temporary"].InnerText);
 			if (Form_Value.TobeVip)
 			{
-				price = num;
+				price = vipPrice;
 			}
 			else if (ImgUrl.IsDownload)
 			{
-				price = num2;
+				price = downloadPrice;
 				ImgUrl.IsDownload = false;
 			}
 			else
 			{
-				price = num3;
+				price = temporaryPrice;
 			}
 			uiLabel2.Text = "支付金额：" + price.ToString() + "元";
 			price *= 100.0;
-			price += (double)new Random().Next(-10, 0);
+			price += new Random().Next(-10, 0);
 			pictureBox1.Image = null;
 			WeChatCode();
 		}
@@ -80,12 +80,10 @@ namespace SpideTools
 			string out_trade_no = DateTime.Now.ToString("yyyyMMddHHmmss") + Code();
 			TenPayV3UnifiedorderRequestData data = new TenPayV3UnifiedorderRequestData(WeChatConfig.AppId, WeChatConfig.MchId, WeChatConfig.Body, out_trade_no, (int)price, WeChatConfig.SpbillCreateIp, WeChatConfig.NotifyUrl, TenPayV3Type.NATIVE, WeChatConfig.OpenId, WeChatConfig.PayKey, TenPayV3Util.GetNoncestr(), null, null, null, null, null, "JSAPI", null, null, false, null, null);
 			UnifiedorderResult unifiedorderResult = TenPayV3.Unifiedorder(data, 10000);
-			string code_url = unifiedorderResult.code_url;
-			QRCodeGenerator qRCodeGenerator = new QRCodeGenerator();
-			QRCodeData qrCodeData = qRCodeGenerator.CreateQrCode(code_url, QRCodeGenerator.ECCLevel.H, false, false, QRCodeGenerator.EciMode.Default, -1);
-			QRCode qRCode = new QRCode(qrCodeData);
-			Bitmap graphic = qRCode.GetGraphic(10);
-			pictureBox1.Image = graphic;
+			QRCodeGenerator qrCodeGenerator = new QRCodeGenerator();
+			QRCodeData qrCodeData = qrCodeGenerator.CreateQrCode(unifiedorderResult.code_url, QRCodeGenerator.ECCLevel.H);
+			QRCode qrCode = new QRCode(qrCodeData);
+			pictureBox1.Image = qrCode.GetGraphic(10);
 			Timer timer = new Timer();
 			timer.Interval = 1000;
 			timer.Tick += delegate(object sender2, EventArgs e2)
@@ -100,7 +98,7 @@ namespace SpideTools
 					canBeDownload = true;
 					if (Form_Value.TobeVip)
 					{
-						DateTime value = DateTime.Now.AddMonths(1);
+						DateTime endtime = DateTime.Now.AddMonths(1);
 						EsUser esUser = new EsUser("select", 1);
 						string text = "select * from vip_user where cpuid = @cpuid";
 						using (esUser.MySqlConn)
@@ -119,7 +117,7 @@ namespace SpideTools
 										esUser2.MySqlConn.Open();
 										using (MySqlCommand mySqlCommand2 = new MySqlCommand(cmdText, esUser2.MySqlConn))
 										{
-											mySqlCommand2.Parameters.AddWithValue("@endtime", value);
+											mySqlCommand2.Parameters.AddWithValue("@endtime", endtime);
 											mySqlCommand2.Parameters.AddWithValue("@cpuid", cpuid);
 											mySqlCommand2.ExecuteNonQuery();
 										}
@@ -135,7 +133,7 @@ namespace SpideTools
 										using (MySqlCommand mySqlCommand3 = new MySqlCommand(cmdText2, esUser3.MySqlConn))
 										{
 											mySqlCommand3.Parameters.AddWithValue("@cpuid", cpuid);
-											mySqlCommand3.Parameters.AddWithValue("@endtime", value);
+											mySqlCommand3.Parameters.AddWithValue("@endtime", endtime);
 											mySqlCommand3.ExecuteNonQuery();
 										}
 									}
@@ -179,14 +177,13 @@ namespace SpideTools
 
 		private string Code()
 		{
-			string text = "";
+			string code = "";
 			Random random = new Random();
 			for (int i = 0; i < 6; i++)
 			{
-				int num = random.Next(0, 10);
-				text += num;
+				code += random.Next(0, 10);
 			}
-			return text;
+			return code;
 		}
 
 		private void WeChatForm_FormClosed(object sender, FormClosedEventArgs e)
@@ -196,45 +193,43 @@ namespace SpideTools
 
 		private string GetMac()
 		{
-			string text = null;
-			ManagementClass managementClass = new ManagementClass("Win32_NetworkAdapterConfiguration");
-			ManagementObjectCollection instances = managementClass.GetInstances();
+			string mac = null;
+			ManagementObjectCollection instances = new ManagementClass("Win32_NetworkAdapterConfiguration").GetInstances();
 			foreach (ManagementObject item in instances)
 			{
 				if ((bool)item["IPEnabled"])
 				{
-					text = item["MacAddress"].ToString();
+					mac = item["MacAddress"].ToString();
 				}
 				item.Dispose();
 			}
-			return text;
+			return mac;
 		}
 
 		private string GetCpuInfo()
 		{
-			string text = "";
+			string cpuInfo = "";
 			ManagementObjectCollection instances = new ManagementClass("Win32_Processor").GetInstances();
 			foreach (ManagementObject item in instances)
 			{
-				text = item.Properties["ProcessorId"].Value.ToString();
+				cpuInfo = item.Properties["ProcessorId"].Value.ToString();
 				break;
 			}
-			string mac = GetMac();
-			text += mac;
-			text = GenerateMD5(text);
-			return text;
+			cpuInfo += GetMac();
+			cpuInfo = GenerateMD5(cpuInfo);
+			return cpuInfo;
 		}
 
 		private string GenerateMD5(string txt)
 		{
-			using (MD5 mD = MD5.Create())
+			using (MD5 md5 = MD5.Create())
 			{
 				byte[] bytes = Encoding.UTF8.GetBytes(txt);
-				byte[] array = mD.ComputeHash(bytes);
+				byte[] hash = md5.ComputeHash(bytes);
 				StringBuilder stringBuilder = new StringBuilder();
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < hash.Length; i++)
 				{
-					stringBuilder.Append(array[i].ToString("x2"));
+					stringBuilder.Append(hash[i].ToString("x2"));
 				}
 				return stringBuilder.ToString();
 			}
@@ -259,7 +254,7 @@ namespace SpideTools
 			((System.ComponentModel.ISupportInitialize)pictureBox2).BeginInit();
 			((System.ComponentModel.ISupportInitialize)pictureBox1).BeginInit();
 			SuspendLayout();
-			pictureBox2.Image = (System.Drawing.Image)Tuji.Properties.Resources.微信支付;
+			pictureBox2.Image = Tuji.Properties.Resources.微信支付;
 			pictureBox2.Location = new System.Drawing.Point(154, 189);
 			pictureBox2.Name = "pictureBox2";
 			pictureBox2.Size = new System.Drawing.Size(53, 50);
