@@ -214,12 +214,11 @@ namespace SpideTools
             using (user.MySqlConn)
             {
                 user.MySqlConn.Open();
-                string str = ImgUrl.webSearchBookName;
                 string mysqlcmd = "Select * from pdfbook where biaoji like @key or Book_Name_Ch_Ex like @key";
 
                 using (MySql.Data.MySqlClient.MySqlCommand mysqlCommand = new MySql.Data.MySqlClient.MySqlCommand(mysqlcmd, user.MySqlConn))
                 {
-                    mysqlCommand.Parameters.AddWithValue("@key", "%" + str + "%");
+                    mysqlCommand.Parameters.AddWithValue("@key", "%" + ImgUrl.webSearchBookName + "%");
                     MySql.Data.MySqlClient.MySqlDataReader reader = mysqlCommand.ExecuteReader();
                     int m = 1;
                     if (!reader.HasRows)
